@@ -171,6 +171,7 @@ namespace EllaDex
             // This static value is set before the context is created and is shared by every part
             // of the process.
             AppDbContext.CurrentDatabaseFileName = $"{username}.db";
+            AppDbContext.DatabaseBaseDirectory = settings2.DatabaseDirectory;
             var appDbContext = factory.Create(dbFile);
             // The user's schema is migrated before any view model can query it.
             await appDbContext.Database.MigrateAsync();

@@ -1,4 +1,3 @@
-using EllaDex.ViewModels.Core;
 using EllaDex.Views;
 using System.Windows;
 

@@ -1,4 +1,8 @@
+using System.IO;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
+using EllaDex.ViewModels;
 
 namespace EllaDex.Views
 {
@@ -6,8 +10,19 @@ namespace EllaDex.Views
     {
         public ParametresView()
         {
-            // All behaviour is declared in the XAML loaded here.
             InitializeComponent();
+            this.Loaded += ParametresView_Loaded;
+        }
+
+        // Affiche le fichier d'aide (TexteAide) dans l'onglet Aide
+        private void ParametresView_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is ParametresViewModel viewModel && File.Exists(viewModel.TexteAide))
+            {
+                using var stream = File.OpenRead(viewModel.TexteAide);
+                var document = HelpRichTextBox.Document;
+                new TextRange(document.ContentStart, document.ContentEnd).Load(stream, DataFormats.Rtf);
+            }
         }
     }
 }

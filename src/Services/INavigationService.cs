@@ -1,0 +1,8 @@
+namespace EllaDex.Services
+{
+    public interface INavigationService
+    {
+        void NavigateToMain();
+        void NavigateToLogin();
+    }
+}

@@ -524,7 +524,7 @@ namespace EllaDex.ViewModels
             }
             catch (Exception ex)
             {
-                ImportStatusMessage = $"Erreur lors de l'exportation du logo : {ex.Message}";
+                ExportStatusMessage = $"Erreur lors de l'exportation du logo : {ex.Message}";
                 MessageBox.Show($"Erreur lors de l'exportation du logo : {ex.Message}", "Erreur", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }

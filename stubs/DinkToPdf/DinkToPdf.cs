@@ -19,9 +19,6 @@ namespace DinkToPdf
     {
         public SynchronizedConverter(PdfTools tools)
         {
-            Tools = tools;
         }
-
-        public PdfTools Tools { get; }
     }
 }

@@ -655,6 +655,7 @@ namespace EllaDex.ViewModels
         private async Task LoadSuggestedUsernamesAsync()
         {
             System.Console.WriteLine("[LoginViewModel] Début de LoadSuggestedUsernamesAsync.");
+            var username = Username; // Vider la liste efface le texte du ComboBox : on le remet après
             SuggestedUsernames.Clear(); // Toujours effacer la liste avant de la charger
             List<string> usersFromDb = new List<string>();
 
@@ -704,6 +705,7 @@ namespace EllaDex.ViewModels
             {
                 System.Console.WriteLine($"Erreur lors du chargement des suggestions d'utilisateurs : {ex.Message}");
             }
+            Username = username;
         }
 
         partial void OnUsernameChanged(string value)

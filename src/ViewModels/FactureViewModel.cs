@@ -17,17 +17,28 @@ namespace EllaDex.ViewModels
             _context = context;
         }
 
+        // Un chargement à la fois : le AppDbContext partagé refuse une deuxième opération en cours.
+        private static readonly SemaphoreSlim _chargementEnCours = new SemaphoreSlim(1, 1);
+
         /// <summary>
-        /// Called by FactureView each time it is loaded. The list is emptied first, so a second
-        /// call does not repeat rows.
+        /// Called by FactureView when it is loaded and when it is given a new view model. The list
+        /// is emptied first, so a second call does not repeat rows.
         /// </summary>
         public async Task InitializeAsync()
         {
-            var factures = await _context.Factures.Include(f => f.Client).ToListAsync();
-            ListeFactures.Clear();
-            foreach (var facture in factures)
+            await _chargementEnCours.WaitAsync();
+            try
             {
-                ListeFactures.Add(facture);
+                var factures = await _context.Factures.Include(f => f.Client).ToListAsync();
+                ListeFactures.Clear();
+                foreach (var facture in factures)
+                {
+                    ListeFactures.Add(facture);
+                }
+            }
+            finally
+            {
+                _chargementEnCours.Release();
             }
         }
     }

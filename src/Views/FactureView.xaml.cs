@@ -11,6 +11,8 @@ namespace EllaDex.Views
             InitializeComponent();
             // Appeler la méthode InitializeAsync du ViewModel quand la vue est chargée
             this.Loaded += FactureView_Loaded;
+            // Un nouveau FactureViewModel peut être affiché dans cette même vue, sans nouveau Loaded
+            this.DataContextChanged += (sender, e) => { if (IsLoaded) FactureView_Loaded(sender, new RoutedEventArgs()); };
         }
 
         // Méthode FactureView_Loaded pour appeler InitializeAsync du ViewModel

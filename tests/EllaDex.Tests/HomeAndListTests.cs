@@ -61,5 +61,21 @@ namespace EllaDex.Tests
             Assert.Equal(new[] { "F-0", "F-1" }, factures.ListeFactures.Select(f => f.NumeroFacture).OrderBy(n => n));
             Assert.All(factures.ListeFactures, f => Assert.Equal("Dupont", f.Client?.Nom));
         }
+
+        [Fact]
+        public async Task InvoiceLoadsOfTwoViewModelsSharingTheContextDoNotOverlap()
+        {
+            using var setup = TestEnvironment.NewUserDatabase(out var dbPath);
+            Seed(dbPath);
+            using var partage = TestEnvironment.Reopen(dbPath);
+
+            for (int i = 0; i < 20; i++)
+            {
+                var ancienne = new FactureViewModel(partage);
+                var nouvelle = new FactureViewModel(partage);
+                await Task.WhenAll(Task.Run(ancienne.InitializeAsync), Task.Run(nouvelle.InitializeAsync));
+                Assert.Equal(2, nouvelle.ListeFactures.Count);
+            }
+        }
     }
 }

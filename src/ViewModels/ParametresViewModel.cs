@@ -179,7 +179,7 @@ namespace EllaDex.ViewModels
         private void Cancel()
         {
             _softSettings = SoftSettingsModel.LoadFromFile();
-            OnPropertyChanged(nameof(SoftSettings));
+            OnPropertyChanged(string.Empty); // Tous les champs relisent le nouveau _softSettings
             MessageBox.Show("Champs restaurés à partir des derniers paramètres enregistrés.", "Annulation", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 

@@ -41,6 +41,10 @@ namespace EllaDex.Tests
             new CsvExporter().ExportToCsv(new[] { new Ligne(1, "Vis"), new Ligne(2, null) }, path);
 
             Assert.Equal(new[] { "Id;Nom", "1;Vis", "2;" }, File.ReadAllLines(path));
+
+            new CsvExporter().ExportToCsv(new[] { new Ligne(3, "Vis; \"6 mm\"") }, path);
+
+            Assert.Equal(new[] { "Id;Nom", "3;\"Vis; \"\"6 mm\"\"\"" }, File.ReadAllLines(path));
         }
 
         [Fact]

@@ -40,8 +40,9 @@ namespace EllaDex.Services.Export
             foreach (var item in data)
             {
                 // Null values become empty fields: properties Id and Nom with values 3 and null
-                // give "3;".
-                var line = string.Join(";", properties.Select(p => p.GetValue(item)?.ToString() ?? ""));
+                // give "3;". A value holding a semicolon, a quote or a line break is quoted, its
+                // quotes doubled.
+                var line = string.Join(";", properties.Select(p => EchapperValeur(p.GetValue(item)?.ToString() ?? "")));
                 lines.Add(line);
             }
 
@@ -49,5 +50,8 @@ namespace EllaDex.Services.Export
             File.WriteAllLines(filePath, lines, Encoding.UTF8);
             System.Console.WriteLine($"Exportation de {typeof(T).Name} vers {filePath} terminée.");
         }
+
+        private static string EchapperValeur(string valeur) =>
+            valeur.IndexOfAny(new[] { ';', '"', '\r', '\n' }) < 0 ? valeur : "\"" + valeur.Replace("\"", "\"\"") + "\"";
     }
 }

@@ -50,12 +50,12 @@ namespace EllaDex.ViewModels
 
                 // 2. Calculer le Chiffre d'Affaires du mois en cours
                 var premierJourDuMois = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
-                // Upper bound is the last day at midnight, so invoices dated later that day with a
-                // time part fall outside.
-                var dernierJourDuMois = premierJourDuMois.AddMonths(1).AddDays(-1);
+                // Upper bound is the first day of the next month, excluded, so the whole last day
+                // counts, whatever the time.
+                var premierJourDuMoisSuivant = premierJourDuMois.AddMonths(1);
 
                 ChiffreAffairesMois = await _context.Factures
-                    .Where(f => f.DateFacture >= premierJourDuMois && f.DateFacture <= dernierJourDuMois)
+                    .Where(f => f.DateFacture >= premierJourDuMois && f.DateFacture < premierJourDuMoisSuivant)
                     .SumAsync(f => f.TotalTTC);
 
                 // 3. Compter les devis en attente (Statut "Envoyé")

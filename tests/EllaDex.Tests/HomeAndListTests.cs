@@ -26,13 +26,16 @@ namespace EllaDex.Tests
         {
             using var setup = TestEnvironment.NewUserDatabase(out var dbPath);
             Seed(dbPath);
+            var finDuMois = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1).AddHours(-6);
+            setup.Factures.Add(new Facture { NumeroFacture = "F-2", DateFacture = finDuMois, ClientId = setup.Clients.First().Id, TotalHT = 25m, TotalTTC = 30m });
+            setup.SaveChanges();
 
             var home = new HomeViewModel(TestEnvironment.Reopen(dbPath));
             // The dashboard loads without being awaited; the quote count is set last.
             for (int i = 0; i < 100 && home.DevisEnAttente == 0; i++) await Task.Delay(50);
 
             Assert.Equal(2, home.ClientsActifs);
-            Assert.Equal(120m, home.ChiffreAffairesMois);
+            Assert.Equal(150m, home.ChiffreAffairesMois);
             Assert.Equal(1, home.DevisEnAttente);
         }
 

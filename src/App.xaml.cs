@@ -78,9 +78,20 @@ namespace EllaDex
 
 
             // --- LOGIQUE PRINCIPALE D'AFFICHAGE DE LA FENÊTRE (LOGIN OU MAIN) ---
+            // A failure anywhere in the login loop or the main window launch is shown, then the app
+            // shuts down, since no window is left to end it.
             Application.Current.Dispatcher.InvokeAsync(async () =>
             {
-                await StartLoginProcessAsync();
+                try
+                {
+                    await StartLoginProcessAsync();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show($"Erreur critique : {ex.Message}\nL'application va se fermer.",
+                                    "Erreur", MessageBoxButton.OK, MessageBoxImage.Error);
+                    Shutdown();
+                }
             });
         }
 
@@ -173,8 +184,17 @@ namespace EllaDex
             AppDbContext.CurrentDatabaseFileName = $"{username}.db";
             AppDbContext.DatabaseBaseDirectory = settings2.DatabaseDirectory;
             var appDbContext = factory.Create(dbFile);
-            // The user's schema is migrated before any view model can query it.
-            await appDbContext.Database.MigrateAsync();
+            // The user's schema is migrated before any view model can query it. On failure the
+            // context is disposed before the exception goes on.
+            try
+            {
+                await appDbContext.Database.MigrateAsync();
+            }
+            catch
+            {
+                appDbContext.Dispose();
+                throw;
+            }
 
 
             // Configuration des services pour le scope de l'application principale (maintenant persistant)
@@ -184,8 +204,9 @@ namespace EllaDex
             // keeps one shared instance across successive logins.
             mainServices.AddSingleton(_serviceProvider.GetRequiredService<IConverter>()); // IConverter est singleton
 
-            // Lier l'instance AppDbContext spécifique Main à TOUS les services qui en dépendent dans ce scope
-            mainServices.AddSingleton(appDbContext); // AppDbContext est désormais Singleton dans ce scope
+            // Lier l'instance AppDbContext spécifique Main à TOUS les services qui en dépendent dans ce scope.
+            // Given through a factory, it is disposed with this container, unlike a given instance.
+            mainServices.AddSingleton(_ => appDbContext); // AppDbContext est désormais Singleton dans ce scope
 
             // Tous vos ViewModels d'application seront maintenant construits avec AppDbContext
             mainServices.AddTransient<HomeViewModel>();

@@ -15,6 +15,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using ClosedXML.Excel;
 using DinkToPdf;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;
 
 namespace EllaDex.ViewModels
@@ -134,29 +135,29 @@ namespace EllaDex.ViewModels
         {
             DateTime now = DateTime.Now;
             DateTime firstDayOfMonth = new DateTime(now.Year, now.Month, 1);
-            // Month bounds are inclusive on both ends. For a current date in February 2024, the
-            // range is 1 Feb to 29 Feb, because AddMonths(1).AddDays(-1) lands on the last
-            // calendar day of any month length.
-            DateTime lastDayOfMonth = firstDayOfMonth.AddMonths(1).AddDays(-1);
+            // The month runs up to the first day of the next month, excluded, so a date on its last
+            // day counts whatever its time. For a current date in February 2024, the range is
+            // 1 Feb to 1 Mar excluded.
+            DateTime firstDayOfNextMonth = firstDayOfMonth.AddMonths(1);
 
             DateTime firstDayOfYear = FiscalYearStartDate;
-            // The fiscal year runs twelve months from the stored start date, inclusive. A start of
-            // 1 Jul 2024 gives an end of 30 Jun 2025, whatever the current date is.
-            DateTime lastDayOfYear = firstDayOfYear.AddYears(1).AddDays(-1);
+            // The fiscal year runs twelve months from the stored start date. A start of 1 Jul 2024
+            // gives an end of 1 Jul 2025 excluded, whatever the current date is.
+            DateTime firstDayOfNextYear = firstDayOfYear.AddYears(1);
 
             // Calculer le CA des factures émises
             TotalFacturesEmisesMois = _context.Factures
-                .Where(f => f.DateFacture >= firstDayOfMonth && f.DateFacture <= lastDayOfMonth)
+                .Where(f => f.DateFacture >= firstDayOfMonth && f.DateFacture < firstDayOfNextMonth)
                 .Sum(f => f.TotalTTC);
 
             TotalFacturesEmisesAnnee = _context.Factures
-                .Where(f => f.DateFacture >= firstDayOfYear && f.DateFacture <= lastDayOfYear)
+                .Where(f => f.DateFacture >= firstDayOfYear && f.DateFacture < firstDayOfNextYear)
                 .Sum(f => f.TotalTTC);
 
             // Calculer le total des factures reçues
-            TotalFacturesRecuesMois = FacturesRecues.Where(fr => fr.Date >= firstDayOfMonth && fr.Date <= lastDayOfMonth)
+            TotalFacturesRecuesMois = FacturesRecues.Where(fr => fr.Date >= firstDayOfMonth && fr.Date < firstDayOfNextMonth)
                                                     .Sum(fr => fr.MontantTTC);
-            TotalFacturesRecuesAnnee = FacturesRecues.Where(fr => fr.Date >= firstDayOfYear && fr.Date <= lastDayOfYear)
+            TotalFacturesRecuesAnnee = FacturesRecues.Where(fr => fr.Date >= firstDayOfYear && fr.Date < firstDayOfNextYear)
                                                     .Sum(fr => fr.MontantTTC);
 
             // Calculer le CA net
@@ -304,7 +305,7 @@ namespace EllaDex.ViewModels
                 };
                 _context.FacturesRecues.Add(newFactureRecue);
                 // The entity is added to the context and to the bound collection before
-                // SaveChanges. If the save fails, the item stays visible in the list.
+                // SaveChanges. If the save fails, the catch below takes it out of both.
                 FacturesRecues.Add(newFactureRecue);
             }
             else
@@ -339,6 +340,11 @@ namespace EllaDex.ViewModels
             }
             catch (Exception ex)
             {
+                foreach (var ajout in _context.ChangeTracker.Entries<FactureRecue>().Where(e => e.State == EntityState.Added).ToList())
+                {
+                    ajout.State = EntityState.Detached;
+                    FacturesRecues.Remove(ajout.Entity);
+                }
                 MessageBox.Show($"Erreur lors de la sauvegarde de la facture reçue dans la BDD : {ex.Message}", "Erreur BDD", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
@@ -480,20 +486,6 @@ namespace EllaDex.ViewModels
 
                 if (result == MessageBoxResult.Yes)
                 {
-                    // The stored file is deleted before the database row. If deleting the file
-                    // fails, an error is shown and the row is still removed.
-                    if (!string.IsNullOrEmpty(SelectedFactureRecue.CheminFichier) && File.Exists(SelectedFactureRecue.CheminFichier))
-                    {
-                        try
-                        {
-                            File.Delete(SelectedFactureRecue.CheminFichier);
-                        }
-                        catch (Exception ex)
-                        {
-                            MessageBox.Show($"Erreur lors de la suppression du fichier : {ex.Message}", "Erreur", MessageBoxButton.OK, MessageBoxImage.Error);
-                        }
-                    }
-
                     _context.FacturesRecues.Remove(SelectedFactureRecue);
                     // The row leaves the bound list before SaveChanges. If the save fails, it is
                     // gone from the screen but still present in the database until the next load.
@@ -502,6 +494,19 @@ namespace EllaDex.ViewModels
                     try
                     {
                         _context.SaveChanges();
+                        // The stored file is deleted only once the row is gone from the database. If
+                        // deleting the file fails, an error is shown and the row stays removed.
+                        if (!string.IsNullOrEmpty(SelectedFactureRecue.CheminFichier) && File.Exists(SelectedFactureRecue.CheminFichier))
+                        {
+                            try
+                            {
+                                File.Delete(SelectedFactureRecue.CheminFichier);
+                            }
+                            catch (Exception ex)
+                            {
+                                MessageBox.Show($"Erreur lors de la suppression du fichier : {ex.Message}", "Erreur", MessageBoxButton.OK, MessageBoxImage.Error);
+                            }
+                        }
                         MessageBox.Show("Facture reçue supprimée avec succès !", "Succès", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                     catch (Exception ex)
@@ -577,7 +582,7 @@ namespace EllaDex.ViewModels
 
                 // 3. Compresser et enregistrer le ZIP
                 var zipFileName = $"ExportComptabilite_{DateTime.Now:yyyyMMdd_HHmmss}.zip";
-                // The ZIP is built in the temp folder and copied to the chosen path only after the
+                // The ZIP is built in the temp folder and moved to the chosen path only after the
                 // dialog is confirmed. Cancelling therefore leaves nothing at the destination.
                 var tempZipFilePath = Path.Combine(Path.GetTempPath(), zipFileName); // Enregistrer d'abord en temp
                 // The name carries a timestamp to the second. An existing file can only remain
@@ -602,7 +607,7 @@ namespace EllaDex.ViewModels
                 if (saveFileDialog.ShowDialog() == true)
                 {
                     var destinationZipPath = saveFileDialog.FileName;
-                    File.Copy(tempZipFilePath, destinationZipPath, true);
+                    File.Move(tempZipFilePath, destinationZipPath, true);
                     // The path is kept so that OpenExportFolder can select the file in Explorer
                     // once the popup is shown.
                     _exportedZipFilePath = destinationZipPath; // Stocker le chemin pour la popup
@@ -630,6 +635,15 @@ namespace EllaDex.ViewModels
             }
             catch (Exception ex)
             {
+                // Le dossier d'export de cette exécution et ses fichiers partiels sont supprimés.
+                if (Directory.Exists(tempExportPath))
+                {
+                    try
+                    {
+                        Directory.Delete(tempExportPath, true);
+                    }
+                    catch (Exception) { /* Ignorer les erreurs de suppression */ }
+                }
                 MessageBox.Show($"Erreur lors de l'exportation : {ex.Message}", "Erreur d'exportation", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally

@@ -19,6 +19,12 @@ namespace EllaDex.Views
         /// </summary>
         private bool _isWebView2Initialized = false;
 
+        /// <summary>
+        /// Set while an initialization is pending, so that a second call does not create another
+        /// environment before the first one is in place.
+        /// </summary>
+        private bool _isWebView2Initializing = false;
+
         public ComptabiliteView()
         {
             InitializeComponent();
@@ -35,12 +41,14 @@ namespace EllaDex.Views
 
         private async Task EnsureWebView2InitializedAsync()
         {
-            // Returns early only after the completed handler has run successfully.
-            if (PdfWebViewer.CoreWebView2 != null && _isWebView2Initialized)
+            // Returns early after the completed handler has run successfully, or while an
+            // initialization is still pending.
+            if ((PdfWebViewer.CoreWebView2 != null && _isWebView2Initialized) || _isWebView2Initializing)
             {
                 return;
             }
 
+            _isWebView2Initializing = true;
             try
             {
                 // Définir un chemin spécifique pour les données utilisateur de WebView2 pour cette application
@@ -71,6 +79,10 @@ namespace EllaDex.Views
                 // The error is shown and swallowed. LoadPdf calls this method again on its next
                 // request.
                 MessageBox.Show($"Erreur lors de la préparation de WebView2 : {ex.Message}", "Erreur WebView2", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                _isWebView2Initializing = false;
             }
         }
 
@@ -156,7 +168,7 @@ namespace EllaDex.Views
                     if (File.Exists(viewerPath))
                     {
                         string pdfUri = new Uri(pdfFilePath).AbsoluteUri; // Obtenir l'URI correcte du fichier PDF
-                        string encodedViewerUrl = new Uri(viewerPath).AbsoluteUri + "?file=" + pdfUri;
+                        string encodedViewerUrl = new Uri(viewerPath).AbsoluteUri + "?file=" + Uri.EscapeDataString(pdfUri);
 
                         PdfWebViewer.CoreWebView2.Navigate(encodedViewerUrl);
                     }

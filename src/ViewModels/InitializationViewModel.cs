@@ -94,10 +94,10 @@ namespace EllaDex.ViewModels
                 // alice.db in DatabaseDirectory.
                 string dbPath = Path.Combine(_softSettings.DatabaseDirectory, $"{_username}.db");
 
-                // The scope and context are not disposed here, so they live until collected.
-                var scope = _scopeFactory.CreateScope();
+                // The scope and context are disposed when this block ends, on success or failure.
+                using var scope = _scopeFactory.CreateScope();
                 var contextFactory = scope.ServiceProvider.GetRequiredService<RuntimeAppDbContextFactory>();
-                var context = contextFactory.Create(dbPath);
+                using var context = contextFactory.Create(dbPath);
                 // Exécution de la migration en attendant le résultat
                 await context.Database.MigrateAsync();
                 ProgressValue = 70;

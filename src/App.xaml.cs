@@ -44,7 +44,7 @@ namespace EllaDex
             // --- Écriture conditionnelle du chemin de l'exécutable dans le registre Windows ---
             RegistryManager.WriteExecutablePathConditionallyToRegistry();
 
-            // --- TENTATIVE DE FORCER LA CULTURE FRANÇAISE POUR LE DÉBOGAGE CULTUREINFO ---
+            // --- CULTURE FRANÇAISE ---
             var frCulture = new CultureInfo("fr-FR");
             // This is set before any view model or window is created, so every later format uses
             // fr-FR. It only affects the current (UI) thread.
@@ -104,7 +104,7 @@ namespace EllaDex
                 return;
             }
 
-            // AJOUT : Boucle de login/logout persistante
+            // Boucle de login/logout persistante
             bool shouldContinueLogin = true;
 
             // A pass repeats only when the main window reports a logout. Failing or cancelling a
@@ -146,7 +146,7 @@ namespace EllaDex
             Shutdown(); // Cette déclaration est atteinte uniquement si shouldContinueLogin est faux.
         }
 
-        // Modifié pour retourner un bool: true si déconnexion demandée, false sinon
+        // Retourne true si déconnexion demandée, false sinon
         private async Task<bool> LaunchMainWindowAsync(string username)
         {
             Console.WriteLine($"[DEBUG App.xaml.cs] Nom d'utilisateur reçu pour AppDbContext : {username}");
@@ -157,7 +157,7 @@ namespace EllaDex
                 return false;
             }
 
-            // NOUVEAU: Phase d'initialisation avant de lancer MainWindow
+            // Phase d'initialisation avant de lancer MainWindow
             using (var initScope = _serviceProvider.CreateScope())
             {
                 Console.WriteLine("[InitScope] Création du scope d'initialisation.");
@@ -174,15 +174,15 @@ namespace EllaDex
                 Console.WriteLine("[InitScope] Dispose du scope d'initialisation.");
             }
 
-            // 1. CONSTRUIRE LE NOM DE LA BDD EN DUR
+            // CONSTRUIRE LE NOM DE LA BDD
             var factory = _serviceProvider.GetRequiredService<RuntimeAppDbContextFactory>();
-            var settings2 = _serviceProvider.GetRequiredService<SoftSettingsModel>();
+            var softSettings = _serviceProvider.GetRequiredService<SoftSettingsModel>();
             // One database per user, e.g. user "jdoe" gives DatabaseDirectory\jdoe.db.
-            string dbFile = Path.Combine(settings2.DatabaseDirectory, $"{username}.db");
+            string dbFile = Path.Combine(softSettings.DatabaseDirectory, $"{username}.db");
             // This static value is set before the context is created and is shared by every part
             // of the process.
             AppDbContext.CurrentDatabaseFileName = $"{username}.db";
-            AppDbContext.DatabaseBaseDirectory = settings2.DatabaseDirectory;
+            AppDbContext.DatabaseBaseDirectory = softSettings.DatabaseDirectory;
             var appDbContext = factory.Create(dbFile);
             // The user's schema is migrated before any view model can query it. On failure the
             // context is disposed before the exception goes on.

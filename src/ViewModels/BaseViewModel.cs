@@ -3,9 +3,9 @@ using CommunityToolkit.Mvvm.Input;
 using EllaDex.Services;
 using EllaDex.Data;
 using System.Windows;
-using System; // Ajout de using System pour Action
+using System; // pour Action
 using System.Text; // pour StringBuilder
-using System.Linq; // Ajout de using System.Linq pour Any(), OrderBy, Sum et autres extensions LINQ
+using System.Linq; // pour Any(), OrderBy, Sum et autres extensions LINQ
 
 namespace EllaDex.ViewModels
 {

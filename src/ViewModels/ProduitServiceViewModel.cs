@@ -115,10 +115,10 @@ namespace EllaDex.ViewModels
         public bool IsProduitTypeSelectedForNouveau => NouveauType == "Produit";
         public bool IsProduitTypeSelectedForEdited => EditedType == "Produit";
 
-        // Nouvelle propriété pour activer/désactiver les champs de prix HT/TTC dans la section d'ajout
+        // Propriété pour activer/désactiver les champs de prix HT/TTC dans la section d'ajout
         public bool CanEnterNewPrices => NouveauTauxTVA.HasValue;
 
-        // Nouvelle propriété pour activer/désactiver les champs de prix HT/TTC dans la section d'édition
+        // Propriété pour activer/désactiver les champs de prix HT/TTC dans la section d'édition
         public bool CanEnterEditedPrices => EditedTauxTVA.HasValue;
 
 

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic; // Assurez-vous que cette using est présente
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Web.WebView2.Core; // Pour CoreWebView2InitializationCompletedEventArgs

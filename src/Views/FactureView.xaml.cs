@@ -1,4 +1,4 @@
-using System.Windows; // Assurez-vous que cette using est présente
+using System.Windows;
 using System.Windows.Controls;
 using EllaDex.ViewModels; // Pour accéder à FactureViewModel
 

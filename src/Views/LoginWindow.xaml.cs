@@ -3,8 +3,8 @@ using System.Diagnostics;
 using EllaDex.ViewModels;
 using System.Windows.Input;
 using System.Windows.Navigation;
-using System; // Ajout de using System pour Console.WriteLine et Action
-using System.Windows.Controls; // Ajout de using System.Windows.Controls pour PasswordBox et ComboBox
+using System; // pour Console.WriteLine et Action
+using System.Windows.Controls; // pour PasswordBox et ComboBox
 
 namespace EllaDex.Views
 {

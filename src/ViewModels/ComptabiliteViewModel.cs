@@ -42,7 +42,7 @@ namespace EllaDex.ViewModels
         private decimal _cAMois;
 
         [ObservableProperty]
-        private decimal _cAnnee;
+        private decimal _cAAnnee;
 
         // Propriétés pour la gestion des factures reçues
         [ObservableProperty]
@@ -162,7 +162,7 @@ namespace EllaDex.ViewModels
 
             // Calculer le CA net
             CAMois = TotalFacturesEmisesMois - TotalFacturesRecuesMois;
-            CAnnee = TotalFacturesEmisesAnnee - TotalFacturesRecuesAnnee;
+            CAAnnee = TotalFacturesEmisesAnnee - TotalFacturesRecuesAnnee;
         }
 
         private void LoadFacturesRecues()
@@ -676,8 +676,8 @@ namespace EllaDex.ViewModels
                 decimal totalTTC = 0;
                 decimal totalHT = 0;
                 
-                var emitedInvoices = _context.Factures.ToList();
-                foreach (var facture in emitedInvoices)
+                var emittedInvoices = _context.Factures.ToList();
+                foreach (var facture in emittedInvoices)
                 {
                     worksheet.Cell(currentRow, 1).Value = facture.NumeroFacture;
                     worksheet.Cell(currentRow, 2).Value = facture.TotalTTC;

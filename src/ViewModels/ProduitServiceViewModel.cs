@@ -153,26 +153,25 @@ namespace EllaDex.ViewModels
                 return; // Arrêter le calcul si le taux de TVA est null
             }
 
-            // GetTvaFactor always returns a value, so .Value below cannot fail. For example, a
-            // rate of 0.055 gives a factor of 1.055.
-            decimal? tvaFactor = GetTvaFactor(NouveauTauxTVA); // Le taux de TVA est déjà un decimal en fraction ici
+            // For example, a rate of 0.055 gives a factor of 1.055.
+            decimal tvaFactor = GetTvaFactor(NouveauTauxTVA); // Le taux de TVA est déjà un decimal en fraction ici
 
             if (source == "HT" || source == "TVA_Changed") // TVA_Changed implies recalc from HT existing price
             {
                 if (NouveauPrixUnitaireHT.HasValue)
                 {
-                    NouveauPrixTTC = NouveauPrixUnitaireHT.Value * tvaFactor.Value;
+                    NouveauPrixTTC = NouveauPrixUnitaireHT.Value * tvaFactor;
                 }
                 else if (source == "TVA_Changed" && NouveauPrixTTC.HasValue) // If TVA changed and TTC was existing, calculate HT
                 {
-                    NouveauPrixUnitaireHT = NouveauPrixTTC.Value / tvaFactor.Value;
+                    NouveauPrixUnitaireHT = NouveauPrixTTC.Value / tvaFactor;
                 }
             }
             else if (source == "TTC")
             {
                 if (NouveauPrixTTC.HasValue)
                 {
-                    NouveauPrixUnitaireHT = NouveauPrixTTC.Value / tvaFactor.Value;
+                    NouveauPrixUnitaireHT = NouveauPrixTTC.Value / tvaFactor;
                 }
             }
         }
@@ -187,7 +186,7 @@ namespace EllaDex.ViewModels
                 return; // Arrêter le calcul si le taux de TVA est null
             }
 
-            decimal? tvaFactor = GetTvaFactor(EditedTauxTVA); // Le taux de TVA est déjà un decimal en fraction ici
+            decimal tvaFactor = GetTvaFactor(EditedTauxTVA); // Le taux de TVA est déjà un decimal en fraction ici
 
             // "TVA_Changed" keeps the HT price and recalculates TTC from it. TTC is only used to
             // rebuild HT when HT is empty.
@@ -195,18 +194,18 @@ namespace EllaDex.ViewModels
             {
                 if (EditedPrixUnitaireHT.HasValue)
                 {
-                    EditedPrixTTC = EditedPrixUnitaireHT.Value * tvaFactor.Value;
+                    EditedPrixTTC = EditedPrixUnitaireHT.Value * tvaFactor;
                 }
                 else if (source == "TVA_Changed" && EditedPrixTTC.HasValue) // If TVA changed and TTC was existing, calculate HT
                 {
-                    EditedPrixUnitaireHT = EditedPrixTTC.Value / tvaFactor.Value;
+                    EditedPrixUnitaireHT = EditedPrixTTC.Value / tvaFactor;
                 }
             }
             else if (source == "TTC")
             {
                 if (EditedPrixTTC.HasValue)
                 {
-                    EditedPrixUnitaireHT = EditedPrixTTC.Value / tvaFactor.Value;
+                    EditedPrixUnitaireHT = EditedPrixTTC.Value / tvaFactor;
                 }
             }
         }
@@ -377,8 +376,8 @@ namespace EllaDex.ViewModels
                 string lowerSearchText = SearchText.ToLower(CultureInfo.InvariantCulture);
                 // A numeric search matches a price by value, not by text. "20" matches a stored
                 // "20.00" because decimal equality ignores trailing zeros.
-                decimal? searchDecimal = decimal.TryParse(lowerSearchText, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal d) ? d : (decimal?)null;
-                int? searchInt = int.TryParse(lowerSearchText, NumberStyles.Any, CultureInfo.InvariantCulture, out int i) ? i : (int?)null;
+                decimal? searchDecimal = decimal.TryParse(lowerSearchText, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal d) ? d : null;
+                int? searchInt = int.TryParse(lowerSearchText, NumberStyles.Any, CultureInfo.InvariantCulture, out int i) ? i : null;
 
                 query = query.Where(ps =>
                     (ps.Nom != null && ps.Nom.ToLower(CultureInfo.InvariantCulture).Contains(lowerSearchText)) ||
@@ -391,8 +390,7 @@ namespace EllaDex.ViewModels
 
             // Only the first 20 matches in name order are shown. Matches further down the list
             // stay hidden until the search is narrowed.
-            var tempFiltered = query.Take(DISPLAY_LIMIT).ToList();
-            ObservableCollection<ProduitService> newFilteredCollection = new ObservableCollection<ProduitService>(tempFiltered);
+            var newFilteredCollection = new ObservableCollection<ProduitService>(query.Take(DISPLAY_LIMIT).ToList());
 
             // The collection is replaced, not modified in place, and the swap is queued on the UI
             // dispatcher. FilteredProduitsServices and HasProduitsServices are not yet updated
@@ -496,8 +494,8 @@ namespace EllaDex.ViewModels
                 EditedStock = value.Stock;
 
                 // Convertir les chaînes de la DB vers les decimal? pour les ObservableProperties
-                EditedPrixUnitaireHT = decimal.TryParse(value.PrixUnitaireHT, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal ht) ? ht : (decimal?)null;
-                EditedPrixTTC = decimal.TryParse(value.PrixTTC, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal ttc) ? ttc : (decimal?)null;
+                EditedPrixUnitaireHT = decimal.TryParse(value.PrixUnitaireHT, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal ht) ? ht : null;
+                EditedPrixTTC = decimal.TryParse(value.PrixTTC, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal ttc) ? ttc : null;
 
                 OnPropertyChanged(nameof(CanEnterEditedPrices)); // Notifier l'état d'activation des champs
             }
